@@ -1,6 +1,7 @@
 using Dapper;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using VELTEVIK.Common.Helpers;
 using VELTEVIK.Common.Models.Erp;
 using VELTEVIK.WsErp.Models;
 using System.Data;
@@ -29,7 +30,7 @@ namespace VELTEVIK.WsErp.Services
                         ErrorMessage = "Lütfen veritabanı bilgilerini eksiksiz gönderin."
                     };
                 }
-                using var connection = SqlDbContext.Singleton.OpenConn(ConnectionString);
+                using var connection = DapperContext.Singleton.OpenConn(ConnectionString);
                 var responseData = await connection.QueryAsync<dynamic>(RawQuery);
                 string returnValue = JsonConvert.SerializeObject(responseData);
 
@@ -64,7 +65,7 @@ namespace VELTEVIK.WsErp.Services
                         ErrorMessage = "Lütfen veritabanı bilgilerini eksiksiz gönderin."
                     };
                 }
-                using var connection = SqlDbContext.Singleton.OpenConn(ConnectionString);
+                using var connection = DapperContext.Singleton.OpenConn(ConnectionString);
 
                 dynamic result;
                 if (parameters != null && parameters.Count > 0)
@@ -186,7 +187,7 @@ namespace VELTEVIK.WsErp.Services
                         ErrorMessage = "Lütfen veritabanı bilgilerini eksiksiz gönderin."
                     };
                 }
-                using var connection = SqlDbContext.Singleton.OpenConn(ConnectionString);
+                using var connection = DapperContext.Singleton.OpenConn(ConnectionString);
                 var excuteResult = 0;
                 if (parameters != null && parameters.Count > 0)
                 {
@@ -284,7 +285,7 @@ namespace VELTEVIK.WsErp.Services
                         ErrorMessage = "Lütfen veritabanı bilgilerini eksiksiz gönderin."
                     };
                 }
-                using var connection = SqlDbContext.Singleton.OpenConn(ConnectionString);
+                using var connection = DapperContext.Singleton.OpenConn(ConnectionString);
                 connection.Open();
                 connection.ChangeDatabase(DatabaseName);
 

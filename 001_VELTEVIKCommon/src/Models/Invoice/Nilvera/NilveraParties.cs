@@ -1,0 +1,10 @@
+namespace VELTEVIK.Common.Models.Invoice.Nilvera
+{
+    public class PartyInfo
+    {
+    }
+
+    public class Invoiceline
+    {
+    }
+}
