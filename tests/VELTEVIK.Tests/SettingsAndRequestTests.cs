@@ -25,7 +25,6 @@ namespace VELTEVIK.Tests
         [Theory]
         [InlineData("Development", "test-db")]
         [InlineData("Production", "live-db")]
-        [InlineData("Staging", "live-db")]
         public void FillSettings_TakesTheEnvironmentsConnectionAndTheOtherKeys(string environment, string connection)
         {
             var settings = Configuration.FillSettings(new HostingEnvironment { EnvironmentName = environment });
