@@ -238,7 +238,7 @@ namespace VELTEVIK.Common.Helpers
                     Key = path
                 };
 
-                var response = await _awsS3Client.GetObjectAsync(request);
+                using var response = await _awsS3Client.GetObjectAsync(request);
 
                 if (response == null || response.HttpStatusCode != HttpStatusCode.OK)
                 {

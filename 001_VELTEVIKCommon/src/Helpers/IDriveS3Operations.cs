@@ -141,7 +141,7 @@ namespace VELTEVIK.Common.Helpers
                     Key = fileName
                 };
 
-                var response = await _awsS3Client.GetObjectAsync(request);
+                using var response = await _awsS3Client.GetObjectAsync(request);
 
                 if (response == null || response.HttpStatusCode != HttpStatusCode.OK)
                 {

@@ -7,7 +7,7 @@ namespace VELTEVIK.Common.Helpers
     {
         /// <summary>
         /// Checks the Cloudflare header first, then X-Forwarded-For, then the socket address. For
-        /// X-Forwarded-For, the first value of the header is returned as it is.
+        /// X-Forwarded-For, the first address of the header's comma-separated list is returned.
         /// </summary>
         public static string GetIpAddress(this HttpContext request)
         {
@@ -20,7 +20,7 @@ namespace VELTEVIK.Common.Helpers
             if (request.Request.Headers.TryGetValue("X-Forwarded-For", out var forwardedFor) &&
                 forwardedFor.FirstOrDefault() is { } realIp)
             {
-                return realIp;
+                return realIp.Split(',')[0].Trim();
             }
 
             return request.Connection.RemoteIpAddress.MapToIPv4().ToString();
