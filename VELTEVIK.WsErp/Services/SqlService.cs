@@ -107,38 +107,38 @@ namespace VELTEVIK.WsErp.Services
                         {
                             if (item.Value != null)
                             {
-                                var dataValueAsString = (JsonElement)item.Value;
+                                var jsonValue = (JsonElement)item.Value;
                                 switch (item.DataType)
                                 {
                                     case DbType.Boolean:
-                                        args.Add(item.Key, dataValueAsString.GetBoolean(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetBoolean(), item.DataType);
                                         break;
                                     case DbType.DateTime:
-                                        args.Add(item.Key, dataValueAsString.GetDateTime(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetDateTime(), item.DataType);
                                         break;
                                     case DbType.Decimal:
-                                        args.Add(item.Key, dataValueAsString.GetDecimal(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetDecimal(), item.DataType);
                                         break;
                                     case DbType.Double:
-                                        args.Add(item.Key, dataValueAsString.GetDouble(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetDouble(), item.DataType);
                                         break;
                                     case DbType.Guid:
-                                        args.Add(item.Key, Guid.Parse(dataValueAsString.GetString()), item.DataType);
+                                        args.Add(item.Key, Guid.Parse(jsonValue.GetString()), item.DataType);
                                         break;
                                     case DbType.Int16:
-                                        args.Add(item.Key, dataValueAsString.GetInt16(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetInt16(), item.DataType);
                                         break;
                                     case DbType.Int32:
-                                        args.Add(item.Key, dataValueAsString.GetInt32(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetInt32(), item.DataType);
                                         break;
                                     case DbType.Int64:
-                                        args.Add(item.Key, dataValueAsString.GetInt64(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetInt64(), item.DataType);
                                         break;
                                     case DbType.String:
-                                        args.Add(item.Key, dataValueAsString.GetString(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetString(), item.DataType);
                                         break;
                                     default:
-                                        args.Add(item.Key, dataValueAsString.GetString(), item.DataType);
+                                        args.Add(item.Key, jsonValue.GetString(), item.DataType);
                                         break;
                                 }
                             }
@@ -188,7 +188,7 @@ namespace VELTEVIK.WsErp.Services
                     };
                 }
                 using var connection = DapperContext.Singleton.OpenConn(ConnectionString);
-                var excuteResult = 0;
+                var executeResult = 0;
                 if (parameters != null && parameters.Count > 0)
                 {
                     var args = new DynamicParameters();
@@ -196,38 +196,38 @@ namespace VELTEVIK.WsErp.Services
                     {
                         if(item.Value != null)
                         {
-                            var dataValueAsString = (JsonElement)item.Value;
+                            var jsonValue = (JsonElement)item.Value;
                             switch (item.DataType)
                             {
                                 case DbType.Boolean:
-                                    args.Add(item.Key, dataValueAsString.GetBoolean(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetBoolean(), item.DataType);
                                     break;
                                 case DbType.DateTime:
-                                    args.Add(item.Key, dataValueAsString.GetDateTime(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetDateTime(), item.DataType);
                                     break;
                                 case DbType.Decimal:
-                                    args.Add(item.Key, dataValueAsString.GetDecimal(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetDecimal(), item.DataType);
                                     break;
                                 case DbType.Double:
-                                    args.Add(item.Key, dataValueAsString.GetDouble(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetDouble(), item.DataType);
                                     break;
                                 case DbType.Guid:
-                                    args.Add(item.Key, Guid.Parse(dataValueAsString.GetString()), item.DataType);
+                                    args.Add(item.Key, Guid.Parse(jsonValue.GetString()), item.DataType);
                                     break;
                                 case DbType.Int16:
-                                    args.Add(item.Key, dataValueAsString.GetInt16(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetInt16(), item.DataType);
                                     break;
                                 case DbType.Int32:
-                                    args.Add(item.Key, dataValueAsString.GetInt32(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetInt32(), item.DataType);
                                     break;
                                 case DbType.Int64:
-                                    args.Add(item.Key, dataValueAsString.GetInt64(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetInt64(), item.DataType);
                                     break;
                                 case DbType.String:
-                                    args.Add(item.Key, dataValueAsString.GetString(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetString(), item.DataType);
                                     break;
                                 default:
-                                    args.Add(item.Key, dataValueAsString.GetString(), item.DataType);
+                                    args.Add(item.Key, jsonValue.GetString(), item.DataType);
                                     break;
                             }
                         }
@@ -238,15 +238,15 @@ namespace VELTEVIK.WsErp.Services
                         
                     }
 
-                    excuteResult = await connection.ExecuteAsync(RawQuery, args);
+                    executeResult = await connection.ExecuteAsync(RawQuery, args);
                 }
                 else
                 {
-                    excuteResult = await connection.ExecuteAsync(RawQuery);
+                    executeResult = await connection.ExecuteAsync(RawQuery);
                 }
 
                 dynamic result;
-                if (excuteResult > 0)
+                if (executeResult > 0)
                 {
                     result =  await connection.QueryFirstOrDefaultAsync("SELECT 1 AS ExecuteResponse");
                 }
