@@ -79,13 +79,12 @@ namespace VELTEVIK.Common.Helpers
         {
             try
             {
-                var data = new GeneralResponse<MemoryStream>()
+                return new GeneralResponse<MemoryStream>()
                 {
                     Result = await DownloadFile(taxNumber, reportFileName),
                     IsOk = true,
                     IsError = false
                 };
-                return data;
             }
             catch (Exception ex)
             {
@@ -143,13 +142,12 @@ namespace VELTEVIK.Common.Helpers
             try
             {
                 var folderName = taxNumber + "-XML";
-                var data = new GeneralResponse<MemoryStream>()
+                return new GeneralResponse<MemoryStream>()
                 {
                     Result = await DownloadFile(folderName, UUID),
                     IsOk = true,
                     IsError = false
                 };
-                return data;
             }
             catch (Exception ex)
             {

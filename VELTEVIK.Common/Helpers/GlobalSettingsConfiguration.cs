@@ -16,7 +16,7 @@ namespace VELTEVIK.Common.Helpers
             // other environment uses "DefaultConnection".
             var connectionString = env.IsDevelopment() ? configuration.GetConnectionString("TestConnection") : configuration.GetConnectionString("DefaultConnection");
 
-            var globalSettings = new GlobalSettings()
+            return new GlobalSettings()
             {
                 ConnectionString = connectionString,
                 IntegratorBaseUrl = configuration["BaseUrl"],
@@ -25,8 +25,6 @@ namespace VELTEVIK.Common.Helpers
                 JwtAudience = configuration["Jwt:Audience"],
                 TebligatServiceBaseUrl = configuration["ServiceAddress:TebligatServiceBaseUrl"],
             };
-
-            return globalSettings;
         }
     }
 }

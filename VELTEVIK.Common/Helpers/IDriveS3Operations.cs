@@ -77,13 +77,12 @@ namespace VELTEVIK.Common.Helpers
         {
             try
             {
-                var data = new GeneralResponse<MemoryStream>()
+                return new GeneralResponse<MemoryStream>()
                 {
                     Result = await DownloadFile(taxNumber, reportFileName),
                     IsOk = true,
                     IsError = false
                 };
-                return data;
             }
             catch (Exception ex)
             {

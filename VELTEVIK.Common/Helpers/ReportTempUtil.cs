@@ -59,9 +59,7 @@ namespace VELTEVIK.Common.Helpers
 
                     // Skip is a page index, not a row count. For example, Skip 3 gives an offset
                     // of 300 and returns rows 301 to 400.
-                    var howMuchSkip = 100 * Skip;
-
-                    return await db.QueryAsync<ReportTemp>(query, new { ReportID, Taken = howMuchSkip });
+                    return await db.QueryAsync<ReportTemp>(query, new { ReportID, Taken = 100 * Skip });
                 }
             }
             catch
